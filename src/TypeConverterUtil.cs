@@ -32,14 +32,14 @@ public static class TypeConverterUtil
     /// </summary>
     public static object? ConvertValue(object? value, Type targetType)
     {
-        if (value == null) return null;
-
         // Handle JsonElement specifically
         if (value is JsonElement jsonElement)
         {
             // Extract raw value from JsonElement
             value = ExtractJsonElementValue(jsonElement);
         }
+
+        if (value == null) return null;
 
         // Get underlying type if target is nullable
         var effectiveType = Nullable.GetUnderlyingType(targetType) ?? targetType;

@@ -42,6 +42,8 @@ public class TypeConverterUtilTests
 
     [Theory]
     [InlineData(null, typeof(int))]
+    [InlineData("null", typeof(int?))]
+    [InlineData("null", typeof(string))]
     public void ConvertValue_NullGivesNull(string? json, Type targetType)
     {
         object? value = json == null ? null : Parse(json);
