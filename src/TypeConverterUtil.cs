@@ -93,7 +93,7 @@ public static class TypeConverterUtil
                 throw new InvalidCastException($"Cannot convert '{value}' to Boolean.");
             }
 
-            // Existing numeric conversions
+            // Numeric conversions
             if (effectiveType == typeof(long))
                 return Convert.ToInt64(value, System.Globalization.CultureInfo.InvariantCulture);
 
